@@ -310,8 +310,6 @@ namespace ZalveRo
             // 
             // MainForm
             // 
-            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
-            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(710, 69);
             this.Controls.Add(this.statusBar);
             this.Controls.Add(this.toolStrip);

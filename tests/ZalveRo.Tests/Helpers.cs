@@ -233,20 +233,27 @@ namespace ZalveRo.Tests
         {
             Form box = Dialog("MessageBoxForm");
             string text = (string)Helpers.Field(box, "msgbox_text");
-            Do(() => box.DialogResult = result);
+            Answer(box, () => box.DialogResult = result);
             return text;
         }
 
         /// <summary>Chooses a file in the open file dialog.</summary>
         public void ChooseFile(string path)
         {
-            object fileDialog = Helpers.Field(Dialog("DialogForm"), "owner");
-            Do(() =>
+            Form dialog = Dialog("DialogForm");
+            object fileDialog = Helpers.Field(dialog, "owner");
+            Answer(dialog, () =>
             {
                 ((ComboBox)Helpers.Field(fileDialog, "fileNameComboBox")).Text = path;
                 ((Button)Helpers.Field(fileDialog, "openSaveButton")).PerformClick();
-                return 0;
             });
+        }
+
+        /// <summary>Answers a dialog and waits until it has gone and its caller has gone on.</summary>
+        void Answer(Form dialog, Action answer)
+        {
+            Do(() => { answer(); return 0; });
+            Helpers.Wait(() => !Do(() => dialog.Visible), 10);
         }
 
         Form Dialog(string typeName)

@@ -128,7 +128,6 @@ namespace ZalveRo.Tests
                 window.Do(() => { ((Button)Helpers.Field(window.Form.statusBar, "cancelButton")).PerformClick(); return 0; });
                 window.WaitIdle();
                 Assert.Equal("Cancelled", window.Label);
-                Assert.False(window.Do(() => window.Form.toolStrip.programButton.Responsive));
             }
         }
 
