@@ -151,7 +151,7 @@ namespace ZalveRo
                 return "Blank board found on " + board.portName;
             }
 
-            return "Programmed board found on " + board.portName + ": firmware " + board.firmwareVersion + ", serial number " + board.serialNumber;
+            return "Programmed board on " + board.portName + ": v" + board.firmwareVersion + ", serial " + board.serialNumber;
         }
 
         /// <summary>Idle: what the board found allows. Busy: nothing but Exit.</summary>

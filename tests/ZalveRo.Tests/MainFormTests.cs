@@ -26,8 +26,11 @@ namespace ZalveRo.Tests
             using (Board board = Board.Programmed())
             using (Window window = new Window())
             {
-                Assert.Equal("Programmed board found on " + Board.PORT + ": firmware " + Board.VERSION + ", serial number " + Board.SERIAL,
+                Assert.Equal("Programmed board on " + Board.PORT + ": v" + Board.VERSION + ", serial " + Board.SERIAL,
                              window.Run(t => t.searchButton));
+                // The whole text fits the label as the shown window lays it out.
+                Label label = window.Do(() => (Label)Helpers.Field(window.Form.statusBar, "label"));
+                Assert.InRange(window.Do(() => TextRenderer.MeasureText(label.Text, label.Font).Width), 0, window.Do(() => label.Width));
                 Assert.True(window.Do(() => window.Form.toolStrip.eraseButton.Responsive && window.Form.toolStrip.bluetoothButton.Visible));
                 Assert.False(window.Do(() => window.Form.toolStrip.programButton.Responsive));
             }
