@@ -190,7 +190,7 @@ namespace ZalveRo.ProgrammerWorkerModel
             }
             catch (Exception)
             {
-                // Do nothing.
+                result = EResultCodeType.ERC_FAILED;
             }
             finally
             {
@@ -325,7 +325,7 @@ namespace ZalveRo.ProgrammerWorkerModel
                 }
             }
 
-            return EResultCodeType.ERC_OK;
+            return (success == true) ? EResultCodeType.ERC_OK : EResultCodeType.ERC_FAILED;
         }
 
         private EResultCodeType LowLevelInitDevice(AtmelModel.Atmel device)
@@ -526,7 +526,7 @@ namespace ZalveRo.ProgrammerWorkerModel
 
             try
             {
-                using (System.IO.FileStream s = new System.IO.FileStream(binaryPath, System.IO.FileMode.Open))
+                using (System.IO.FileStream s = new System.IO.FileStream(binaryPath, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                 {
                     using (System.IO.BinaryReader r = new System.IO.BinaryReader(s))
                     {
@@ -629,7 +629,7 @@ namespace ZalveRo.ProgrammerWorkerModel
             }
             catch (Exception)
             {
-                // Do nothing.
+                return EResultCodeType.ERC_BAD_FILE;
             }
 
             return EResultCodeType.ERC_OK;

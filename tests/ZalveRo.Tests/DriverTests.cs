@@ -8,7 +8,7 @@ namespace ZalveRo.Tests
     public class DriverTests
     {
         [Fact]
-        public void ProgramWithAMissingBinaryFileEndsInBadFile()
+        public void ProgramWithAMissingOrEmptyBinaryFileEndsInBadFile()
         {
             using (Board board = Board.Blank())
             using (Window window = new Window())
@@ -17,11 +17,16 @@ namespace ZalveRo.Tests
                 window.Run(t => t.searchButton);
                 Assert.Equal("The binary file could not be read", window.Run(t => t.programButton));
                 Assert.Empty(board.Flash);
+                // An empty file cannot be read into the board either.
+                window.Do(() => { IniFile.WriteString(IniFile.MAIN_FORM, IniFile.BINARY_PATH, Helpers.TempFile(new byte[0])); return 0; });
+                window.Run(t => t.searchButton);
+                Assert.Equal("The binary file could not be read", window.Run(t => t.programButton));
+                Assert.Empty(board.Flash);
             }
         }
 
         [Fact]
-        public void ProgramOfAPortNoLongerThereEndsInBadPort()
+        public void ProgramOrEraseOfABoardNoLongerThereFails()
         {
             using (Window window = new Window())
             {
@@ -30,6 +35,11 @@ namespace ZalveRo.Tests
                     window.Run(t => t.searchButton);
                 }
                 Assert.Equal("The board's port could not be opened", window.Run(t => t.programButton));
+                using (Board board = Board.Programmed())
+                {
+                    window.Run(t => t.searchButton);
+                }
+                Assert.Equal("The board did not answer", window.Run(t => t.eraseButton));
             }
         }
 
