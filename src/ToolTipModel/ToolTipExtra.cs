@@ -121,7 +121,7 @@ namespace ZalveRo.ToolTipModel
         public void SetToolTip(Control control, ToolTipExtraItem item)
         {
             base.SetToolTip(control, item.text);
-			hashtable.Add(control, item);
+			hashtable[control] = item;
 		}
 
 		public void RemoveAll(Control control)

@@ -89,6 +89,10 @@ namespace ZalveRo.Tests
             Assert.Equal(10, items.Count);
             Assert.All(items.Values.Cast<ToolTipExtraItem>(), item => Assert.All(new[] { item.header, item.text, item.footer }, Assert.NotEmpty));
             Assert.Equal(SRToolTip_Strings.SearchButtonText, ((ToolTipExtraItem)items[toolStrip.searchButton]).text);
+            // A second SetToolTip for the same button updates its tooltip.
+            ToolTipExtraItem update = new ToolTipExtraItem("Header", "Text", "Footer");
+            Helpers.Ui(() => { ((ToolTipExtra)Helpers.Field(toolStrip, "toolTip")).SetToolTip(toolStrip.searchButton, update); return 0; });
+            Assert.Same(update, items[toolStrip.searchButton]);
         }
     }
 }
