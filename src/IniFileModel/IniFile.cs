@@ -54,7 +54,7 @@ namespace ZalveRo.IniFileModel
         {
             get { return readVersion; }
         }
-        private static int writeVersion = 1;
+        private static int writeVersion = WRITE_VERSION;
         private static string environment = DEFAULT_DIR;
         public static string Environment
         {

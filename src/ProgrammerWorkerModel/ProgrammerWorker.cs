@@ -508,7 +508,7 @@ namespace ZalveRo.ProgrammerWorkerModel
             // the only place where the '.INI' file is not defered to the GUI's
             // main thread.
 
-            binaryPath = IniFileModel.IniFile.ReadString("mainForm", "binaryPath", MainForm.DefaultBinaryPath);
+            binaryPath = IniFileModel.IniFile.ReadString(IniFileModel.IniFile.MAIN_FORM, IniFileModel.IniFile.BINARY_PATH, MainForm.DefaultBinaryPath);
 
             long fileLength = 0;
             long totalBytesUploaded = 0;
