@@ -64,7 +64,7 @@ namespace ZalveRo.ToolStripExtraModel
 
                 if (value != null)
                 {
-                    unresponsiveImage = ConvertToGrayscale((Bitmap)base.Image);
+                    unresponsiveImage = ConvertToFaded((Bitmap)base.Image);
                 }
                 else
                 {
@@ -111,13 +111,12 @@ namespace ZalveRo.ToolStripExtraModel
         }
         #endregion -------- OVERRIDES --------
 
-       protected Bitmap ConvertToGrayscale(Bitmap source) 
+       protected Bitmap ConvertToFaded(Bitmap source) 
         {
             Bitmap bmp;
             int x, y;
 
             bmp = new Bitmap(source.Width, source.Height);
-            float b = 0.0F;
 
             for (y = 0; y < bmp.Height; y++)
             {
@@ -131,9 +130,7 @@ namespace ZalveRo.ToolStripExtraModel
                     }
                     else
                     {
-                        int a = c.A;
-                        float r = c.R; float g = c.G; b = c.B;
-                        bmp.SetPixel(x, y, Color.FromArgb(a / 2, (int)r, (int)g, (int)b));
+                        bmp.SetPixel(x, y, Color.FromArgb(c.A / 2, c.R, c.G, c.B));
                     }
                 }
             }
