@@ -82,8 +82,7 @@ namespace ZalveRo.ResourceModel
 
             try
             {
-                String buff = SafeProductName + "." + path;
-                stream = Instance.GetManifestResourceStream(buff);
+                stream = Instance.GetManifestResourceStream(SafeProductName + "." + path);
 
                 if (stream != null)
                 {
@@ -153,8 +152,6 @@ namespace ZalveRo.ResourceModel
         /// <summary>Get an embedded resource as a raw array of bytes</summary>
         public static byte[] GetResourceAsBytes(String path)
         {
-            String str;
-
             try
             {
                 using (Stream stream = Instance.GetManifestResourceStream(SafeProductName + "." + path))
@@ -165,10 +162,8 @@ namespace ZalveRo.ResourceModel
                     return result;
                 }
             }
-            catch (Exception err)
+            catch (Exception)
             {
-                str = err.Message;
-                str = str.ToLower();
             }
 
             return null;
