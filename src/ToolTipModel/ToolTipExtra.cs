@@ -52,9 +52,7 @@ namespace ZalveRo.ToolTipModel
             height += LINE_SKIP_Y * 4;
 
 
-            Size initialSize = new Size(width, height);
-
-            e.ToolTipSize = initialSize;
+            e.ToolTipSize = new Size(width, height);
             DestroyFonts();
         }
 
@@ -73,7 +71,7 @@ namespace ZalveRo.ToolTipModel
             Brush textBrush                = new SolidBrush(textColor);
             Brush lineBrush                = new SolidBrush(lineColor);
             Pen linePen                    = new Pen(lineBrush);
-            Pen threePen                   = new Pen(lineBrush, 2);
+            Pen separatorPen               = new Pen(lineBrush, 2);
 
             // Create and measure all we are going to draw.
             CreateFonts();
@@ -95,21 +93,21 @@ namespace ZalveRo.ToolTipModel
             cursorY += headerSize.Height;
             cursorY += LINE_SKIP_Y;
 		
-            g.DrawLine(threePen, left, cursorY, right, cursorY);
+            g.DrawLine(separatorPen, left, cursorY, right, cursorY);
             cursorY += LINE_SKIP_Y;
 
             g.DrawString(item.text, textFont, textBrush, new PointF(e.Bounds.X + cursorX, e.Bounds.Y + cursorY));
             cursorY += textSize.Height;
             cursorY += LINE_SKIP_Y;
 
-            g.DrawLine(threePen, left, cursorY, right, cursorY);
+            g.DrawLine(separatorPen, left, cursorY, right, cursorY);
             cursorY += LINE_SKIP_Y;
 
             g.DrawString(item.footer, footerFont, textBrush, new PointF(e.Bounds.X + cursorX, e.Bounds.Y + cursorY));
 
             // Dispose of all that was created.
             linePen.Dispose();
-            threePen.Dispose();
+            separatorPen.Dispose();
             brush1.Dispose();
             lineBrush.Dispose();
             textBrush.Dispose();
